@@ -1,0 +1,7 @@
+using Microsoft.ML;
+using Microsoft.ML.Data;
+
+
+namespace FruitCap
+{
+}
