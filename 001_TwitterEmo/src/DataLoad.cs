@@ -5,14 +5,14 @@ using Microsoft.ML.Data;
 
 namespace TwitterEmo
 {
-    internal class DataLoad
+    internal partial class DataLoad
     {
         /// <summary>
         /// Wczytuje obiekt klasy data z pliku tsv
         /// </summary>
         /// <param name="path">Ścieżka do pliku </param>
         /// <returns>Lista tweetów wczytana z pliku </returns>
-        public static List<TweetData>? WczytajDane(string path) //Wczytanie tweetow
+        public static List<TweetData>? WczytajDaneTsv(string path) //Wczytanie tweetow
         {
             int res = 0;
             bool validParse = false;
@@ -52,41 +52,5 @@ namespace TwitterEmo
             // list, so callers must check both.
             return null;
         }
-    }
-    /// <summary>
-    /// Przechowuje właściwości pojedyncznego tweetu
-    /// </summary>
-    class TweetData
-    {
-        /// <summary>
-        /// Zawartosc tweetu
-        /// </summary>
-        [LoadColumn(0)]
-        public string? Tweet { get; set; }
-
-        /// <summary>
-        /// Emocja wywnioskowana z text_id
-        /// </summary>
-        [LoadColumn(1)]
-        public string? Emocja { get; set; }
-
-        /// <summary>
-        /// Wartość boolowska wyrażająca czy dany
-        /// tweet wyraża emocje pozytywne czy też negatywne
-        /// </summary>
-        [LoadColumn(2)]
-        public bool Pozytywne{ get; set; }
-    }
-    /// <summary>
-    /// Predict Klasa opisująca predykcję emocji wywnioskowaną przez algorytm
-    /// </summary>
-    class TweetPredict
-    {
-        /// <summary>
-        /// Bound to ML.NET's PredictedLabel output column, so the model's predicted class is read
-        /// into this property.
-        /// </summary>
-        [ColumnName("PredictedLabel")]
-        public string? PredictedEmocja { get; set; }
     }
 }

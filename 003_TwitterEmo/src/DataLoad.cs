@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.IO;
-internal class DataLoad
+internal partial class DataLoad
 {
     /// <summary>
     /// Returns an empty list instead of throwing when the file is missing or the JSON is the

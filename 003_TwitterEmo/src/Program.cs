@@ -16,16 +16,15 @@ namespace TwitterEmo
         static void Main(string[] args)
         {
             //Scieżka pliku dane.json
-            string path = @"C:\Users\briviza\source\repos\TwitterEmo\TwitterEmo\dane.json";
-            // The file path is fixed, so the tool only finds its data on a machine with this exact
-            // layout.
+            string path = args.Length > 0 ? args[0] : @"C:\Users\briviza\source\repos\TwitterEmo\TwitterEmo\dane.json";
+            // The first argument names the data file; only without one is the fixed path read.
             Console.WriteLine("Ścieżka do pliku " + path);
 
             //lista przechowująca dane z json
-            List<TweetData> tweetData = DataLoad.WczytajDane(path);
+            List<TweetData>? tweetData = path.EndsWith(".tsv") ? DataLoad.WczytajDaneTsv(path) : DataLoad.WczytajDane(path);
 
             //Sprawdzenie czy plik json istnieje i jest prawidlowy
-            if (tweetData.Count == 0)
+            if (tweetData == null || tweetData.Count == 0)
             {
                 // An empty list covers both a missing file and JSON that deserialized to null, so
                 // training never starts on zero rows.
