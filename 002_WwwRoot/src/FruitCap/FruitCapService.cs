@@ -50,9 +50,9 @@ namespace FruitCap
             // All predictions share the single lazily created engine in MLModel.
             MLModel.ModelOutput wyjsciePredykcji = MLModel.Predict(wejscieDanych); // Szacowanie wyniku na podstawie dostarczonych danych wejściowych
 
-            // Score[0] is the score of the first label ("-1" in MLModel's label order), and it
-            // counts as mango only on an exact float match with 1.
-            bool czyMango = wyjsciePredykcji.Score[0] == 1; // Przyjęcie że wynik równy jeden oznacza mango
+            // The photo counts as mango when the model's top label (PredictedLabel) is "-1", the
+            // first label in MLModel's label order.
+            bool czyMango = wyjsciePredykcji.PredictedLabel == "-1"; // Przyjęcie że etykieta "-1" oznacza mango
 
             return czyMango; // Zwraca wynik
         }

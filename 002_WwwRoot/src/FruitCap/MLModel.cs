@@ -6,6 +6,8 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Microsoft.ML;
 using Microsoft.ML.Data;
+using Microsoft.ML.Transforms;
+using Microsoft.ML.Transforms.Image;
 using System.Diagnostics.CodeAnalysis;
 
 namespace FruitCap
@@ -40,6 +42,22 @@ namespace FruitCap
             public float[] Score { get; set; } // Obliczona wartość dla wkażdej klasy w danych treningowych.
         }
 
+        public class ModelObraz
+        {
+            [ColumnName("image"), ImageType(224, 224)]
+            public MLImage? Obraz { get; set; } // Zdjęcie zdekodowane z bajtów
+        }
+
+        /// <summary>
+        /// Dekoduje bajty ImageSource do kolumny "image"; nazwa kontraktu pozwala wczytać zapisany model.
+        /// </summary>
+        [CustomMappingFactoryAttribute("DekodujZdjecie")]
+        public class DekodujZdjecie : CustomMappingFactory<ModelInput, ModelObraz>
+        {
+            public override Action<ModelInput, ModelObraz> GetMapping() =>
+                (wejscie, wyjscie) => wyjscie.Obraz = MLImage.CreateFromStream(new MemoryStream(wejscie.ImageSource));
+        }
+
         private static string CommandLine = System.Environment.CommandLine;
         private static string FullPath = System.IO.Path.GetFullPath(CommandLine);
         private static string FRuitCapPath = System.IO.Path.GetDirectoryName(FullPath);
@@ -59,6 +77,7 @@ namespace FruitCap
                 try
                 {
                     var mlContext = new MLContext();
+                    mlContext.ComponentCatalog.RegisterAssembly(typeof(MLModel).Assembly); // Rejestracja DekodujZdjecie przed wczytaniem modelu
 
                     ITransformer trainedModel;
                     // FileShare.ReadWrite lets other processes keep the model file open for
@@ -145,13 +164,15 @@ namespace FruitCap
         public static IEstimator<ITransformer> BuildPipeline(MLContext mlContext)
         {
             // Data process configuration with pipeline data transformations 
-            var pipeline = mlContext.Transforms.LoadRawImageBytes(outputColumnName: "Label", imageFolder: ".\\WwwRoot\\FruitCap\\Zdjecia_Tablica", inputColumnName: "ImageSource")
-                            .Append(mlContext.Transforms.CopyColumns(outputColumnName: "image", inputColumnName: "ImageSource"))
+            var pipeline = mlContext.Transforms.CustomMapping(new DekodujZdjecie().GetMapping(), contractName: "DekodujZdjecie")
+                            .Append(mlContext.Transforms.Conversion.MapValueToKey("Label", keyOrdinality: ValueToKeyMappingEstimator.KeyOrdinality.ByValue)) // Kolejność Score: "-1", "0", "1"
                             .Append(mlContext.Transforms.ResizeImages(outputColumnName: "image", imageWidth: 224, imageHeight: 224, inputColumnName: "image"))
                             .Append(mlContext.Transforms.ExtractPixels(outputColumnName: "image", interleavePixelColors: true))
                             .Append(mlContext.Transforms.Concatenate("Features", new[] { "image" }))
                             .Append(mlContext.Transforms.NormalizeMinMax("Features", "Features"))
-                            .AppendCacheCheckpoint(mlContext);
+                            .AppendCacheCheckpoint(mlContext)
+                            .Append(mlContext.MulticlassClassification.Trainers.LbfgsMaximumEntropy("Label", "Features"))
+                            .Append(mlContext.Transforms.Conversion.MapKeyToValue("PredictedLabel"));
 
             return pipeline;
         }
