@@ -21,9 +21,10 @@ namespace FruitCap
             // The relative path is resolved against the process working directory, so the folder
             // is found only when the host starts from the project root.
             var sciezkaFolderu = Path.Combine("wwwroot", "FruitCap", "FotkiCaptcha"); // Ścieżka do folderu
-            // The page maps click number N to list position N-1, so the order GetFiles returns
-            // decides which photo each grid cell stands for.
+            // The page maps click number N to list position N-1, so the files are sorted by name
+            // length, then name: FotkaCaptcha{N-1}.png stands at position N-1.
             var zdjecia = Directory.GetFiles(sciezkaFolderu) // Pobierz wszystkie pliki w folderze
+                .OrderBy(sciezka => sciezka.Length).ThenBy(sciezka => sciezka, StringComparer.Ordinal)
                 .Select(sciezka => new Zdjecie
                 {
                     Sciezka = sciezka, // Sciezka do zdjecia
@@ -96,22 +97,21 @@ namespace FruitCap
             }
 
             // Obliczenie ilości prawdziwych odpowiedzi
-            int prawdziwe = listaZdjec.Where(x => x.CzyMango == false).Count();
+            int prawdziwe = listaZdjec.Where(x => x.CzyMango == true).Count();
+            int bledne = zaznaczoneZdjecia.Count - mango; // Zaznaczone zdjęcia, które nie są mango
 
-            // Procentowy wynik poprawnych odpowiedzi
-            double result = (double)mango / prawdziwe;
-            // Example: mango 1 and prawdziwe 16 give result 0.0625 and roznica 0.0125. With
-            // prawdziwe 0 the division gives Infinity, or NaN when mango is also 0, and NaN fails
-            // both comparisons below.
+            // Procentowy wynik błędnych odpowiedzi (zaznaczone nie-mango i pominięte mango)
+            double result = (double)(bledne + prawdziwe - mango) / listaZdjec.Count;
+            // Up to toleranceThreshold of the photos may be answered wrong; with 16 photos none may.
             double roznica = result - toleranceThreshold;
 
 
-            // Only a difference of exactly zero reaches the success branch.
-            if (roznica > 0)
+            // Photos wrongly selected are reported before mango left out.
+            if (roznica > 0 && bledne > 0)
             {
-                return $"Niepowodzenie. Podano za dużo mango: {mango - prawdziwe} za dużo.";
+                return $"Niepowodzenie. Podano za dużo mango: {bledne} za dużo.";
             } 
-            else if (roznica < 0) 
+            else if (roznica > 0) 
             {
                 return $"Niepowodzenie. Podano za mało mango: {prawdziwe - mango} za mało.";
             }
