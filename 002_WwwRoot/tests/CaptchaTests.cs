@@ -2,9 +2,6 @@ using Bunit;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
-// Testy dzielą jeden PredictionEngine z MLModel, który nie jest bezpieczny wątkowo.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace FruitCap.Tests;
 
 public class CaptchaTests : BunitContext

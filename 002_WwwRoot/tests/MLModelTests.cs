@@ -1,3 +1,6 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using Microsoft.ML;
 using Xunit;
 
@@ -22,6 +25,40 @@ public class MLModelTests
         Assert.Equal(["-1", "0", "1"], etykiety.Order());
 
         Assert.True(serwis.GetPewność(Mango) > serwis.GetPewność(Jablko));
+
+        // Strony captcha przewidują naraz na jednym silniku.
+        var naRaz = new string[64];
+        Parallel.For(0, naRaz.Length, i => naRaz[i] = MLModel.Predict(new MLModel.ModelInput { ImageSource = File.ReadAllBytes(i % 2 == 0 ? Mango : Jablko) }).PredictedLabel);
+        Assert.All(naRaz, (etykieta, i) => Assert.Equal(i % 2 == 0, etykieta == "-1"));
+    }
+
+    [Fact]
+    public async Task Start_PozaKatalogiemWwwRootZArgumentamiWczytujeModel()
+    {
+        // Kopia programu w katalogu bez "WwwRoot", z modelem obok i adresem w argumentach.
+        var kopia = Directory.CreateTempSubdirectory().FullName;
+        foreach (var plik in Directory.GetFiles(AppContext.BaseDirectory))
+            File.Copy(plik, Path.Combine(kopia, Path.GetFileName(plik)));
+        Directory.CreateSymbolicLink(Path.Combine(kopia, "runtimes"), Path.Combine(AppContext.BaseDirectory, "runtimes"));
+        File.Copy(Path.Combine(KatalogWwwRoot, "../../MLModel.zip"), Path.Combine(kopia, "MLModel.zip"));
+        var gniazdo = new TcpListener(IPAddress.Loopback, 0);
+        gniazdo.Start();
+        var adres = $"http://127.0.0.1:{((IPEndPoint)gniazdo.LocalEndpoint).Port}";
+        gniazdo.Stop();
+
+        using var proces = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(kopia, "WwwRoot.dll"), "--urls", adres]) { WorkingDirectory = KatalogWwwRoot, RedirectStandardOutput = true })!;
+        using var klient = new HttpClient();
+        HttpResponseMessage? odpowiedz = null;
+        for (int proba = 0; odpowiedz == null && proba < 120; proba++)
+        {
+            try { odpowiedz = await klient.GetAsync($"{adres}/captcha"); }
+            catch (HttpRequestException) { await Task.Delay(500); }
+        }
+        proces.Kill();
+        Directory.Delete(kopia, true);
+
+        Assert.Equal(HttpStatusCode.OK, odpowiedz?.StatusCode);
+        Assert.Contains("FotkaCaptcha15.png", await odpowiedz.Content.ReadAsStringAsync());
     }
 
     [Fact]

@@ -58,14 +58,15 @@ namespace FruitCap
                 (wejscie, wyjscie) => wyjscie.Obraz = MLImage.CreateFromStream(new MemoryStream(wejscie.ImageSource));
         }
 
-        private static string CommandLine = System.Environment.CommandLine;
+        private static string CommandLine = System.Environment.GetCommandLineArgs()[0]; // Ścieżka programu, bez argumentów
         private static string FullPath = System.IO.Path.GetFullPath(CommandLine);
         private static string FRuitCapPath = System.IO.Path.GetDirectoryName(FullPath);
         /// <summary>
-        /// The path is cut just after "WwwRoot" and one more character. If the text is absent,
-        /// IndexOf gives -1, so -1 + 7 + 1 = 7 and only the first seven characters remain.
+        /// The path is cut just after the first "WwwRoot" in any case. If the text is absent,
+        /// the model is looked for beside the program.
         /// </summary>
-        private static string wwwRootPath = System.IO.Path.Combine(FRuitCapPath.Substring(0, FRuitCapPath.IndexOf("WwwRoot") + "WwwRoot".Length + 1));
+        private static int wwwRootIndex = FRuitCapPath.IndexOf("WwwRoot", StringComparison.OrdinalIgnoreCase);
+        private static string wwwRootPath = wwwRootIndex < 0 ? FRuitCapPath : System.IO.Path.Combine(FRuitCapPath.Substring(0, wwwRootIndex + "WwwRoot".Length));
 
         /// <summary>
         /// Lazy builds the engine once, on the first Predict call. If the factory throws, Lazy
@@ -117,7 +118,11 @@ namespace FruitCap
         public static IOrderedEnumerable<KeyValuePair<string, float>> PredictAllLabels(ModelInput input)
         {
             var predEngine = PredictEngine.Value;
-            var result = predEngine.Predict(input);
+            ModelOutput result;
+            lock (predEngine) // PredictionEngine nie jest bezpieczny wątkowo
+            {
+                result = predEngine.Predict(input);
+            }
             return GetSortedScoresWithLabels(result);
         }
 
@@ -158,7 +163,10 @@ namespace FruitCap
         public static ModelOutput Predict(ModelInput input)
         {
             var predEngine = PredictEngine.Value;
-            return predEngine.Predict(input);
+            lock (predEngine) // PredictionEngine nie jest bezpieczny wątkowo
+            {
+                return predEngine.Predict(input);
+            }
         }
 
         public static IEstimator<ITransformer> BuildPipeline(MLContext mlContext)
