@@ -117,12 +117,7 @@ namespace FruitCap
         /// </summary>
         public static IOrderedEnumerable<KeyValuePair<string, float>> PredictAllLabels(ModelInput input)
         {
-            var predEngine = PredictEngine.Value;
-            ModelOutput result;
-            lock (predEngine) // PredictionEngine nie jest bezpieczny wątkowo
-            {
-                result = predEngine.Predict(input);
-            }
+            var result = Predict(input); // Predict blokuje wspólny silnik
             return GetSortedScoresWithLabels(result);
         }
 
