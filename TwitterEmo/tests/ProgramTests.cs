@@ -8,14 +8,14 @@ namespace TwitterEmo.Tests;
 /// </summary>
 public class ProgramTests
 {
-    static readonly string Katalog003 = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
+    static readonly string KatalogTwitterEmo = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
 
     static string Uruchom(string plik, string wpis)
     {
         var program = Path.Combine(AppContext.BaseDirectory, "TwitterEmo.dll");
         var start = new ProcessStartInfo("script", ["-qec", $"dotnet \"{program}\" \"{plik}\"", "/dev/null"])
         {
-            WorkingDirectory = Katalog003,
+            WorkingDirectory = KatalogTwitterEmo,
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
         };
@@ -29,7 +29,7 @@ public class ProgramTests
 
     [Theory]
     [InlineData("dane.json")]
-    [InlineData("../001_TwitterEmo/dane.tsv")]
+    [InlineData("dane.tsv")]
     public void Main_TrenujeIPrzewidujeEmocjeWpisanegoPostu(string plik)
     {
         var wyjscie = Uruchom(plik, "Boję się burzy w nocy, strach");
