@@ -58,15 +58,15 @@ namespace FruitCap
                 (wejscie, wyjscie) => wyjscie.Obraz = MLImage.CreateFromStream(new MemoryStream(wejscie.ImageSource));
         }
 
-        private static string CommandLine = System.Environment.GetCommandLineArgs()[0]; // Ścieżka programu, bez argumentów
-        private static string FullPath = System.IO.Path.GetFullPath(CommandLine);
-        private static string FRuitCapPath = System.IO.Path.GetDirectoryName(FullPath);
+        private static string ProgramPath = Environment.GetCommandLineArgs()[0]; // Ścieżka programu, bez argumentów
+        private static string FullPath = Path.GetFullPath(ProgramPath);
+        private static string FruitCapPath = Path.GetDirectoryName(FullPath);
         /// <summary>
         /// The path is cut just after the first "WwwRoot" in any case. If the text is absent,
         /// the model is looked for beside the program.
         /// </summary>
-        private static int wwwRootIndex = FRuitCapPath.IndexOf("WwwRoot", StringComparison.OrdinalIgnoreCase);
-        private static string wwwRootPath = wwwRootIndex < 0 ? FRuitCapPath : System.IO.Path.Combine(FRuitCapPath.Substring(0, wwwRootIndex + "WwwRoot".Length));
+        private static int wwwRootIndex = FruitCapPath.IndexOf("WwwRoot", StringComparison.OrdinalIgnoreCase);
+        private static string wwwRootPath = wwwRootIndex < 0 ? FruitCapPath : FruitCapPath.Substring(0, wwwRootIndex + "WwwRoot".Length);
 
         /// <summary>
         /// Lazy builds the engine once, on the first Predict call. If the factory throws, Lazy
@@ -106,7 +106,7 @@ namespace FruitCap
                         sb.AppendLine(message);
                     }
                     sb.Append(
-                        $"Is OS platform supported: {RuntimeInformation.IsOSPlatform(OSPlatform.Create(FRuitCapPath))}");
+                        $"Is OS platform supported: {RuntimeInformation.IsOSPlatform(OSPlatform.Create(FruitCapPath))}");
 
                     throw new InvalidOperationException(sb.ToString());
                 }
@@ -127,8 +127,7 @@ namespace FruitCap
             // order of the trained model.
             string[] unsortedLabels = new string[] { "-1", "0", "1" };
 
-            var unsortedScores = new float[result.Score.Length];
-            unsortedScores = result.Score;
+            var unsortedScores = result.Score;
 
             // If Score has fewer than three entries, the index lookup throws.
             var labelsWithScores = unsortedLabels.Select((key, index) => new
